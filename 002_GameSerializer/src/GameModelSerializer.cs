@@ -55,7 +55,7 @@ namespace GameSerializer
         /// </summary>
         static void Write(global::GameModel.BlockType value, ProtoBuf.ProtoWriter dest)
         {
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
             // The data holds these numbers, not the enum's own values; for example, Target is
             // stored as 1000 and Exit as 1100. Changing one makes existing saves decode to a
             // different member or throw. A new BlockType member must be added here, in the Read
@@ -124,7 +124,7 @@ namespace GameSerializer
         static void Write(global::System.Collections.Generic.KeyValuePair<global::GameModel.TutorialType, bool> value, ProtoBuf.ProtoWriter dest)
         {
             global::GameModel.TutorialType key = value.Key;
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
             // These numbers must match the switch in the Read below and in the standalone
             // TutorialType Write and Read. A new TutorialType member needs all four, or writing it
             // throws.
@@ -154,7 +154,7 @@ namespace GameSerializer
             }
 
             bool field_value = value.Value;
-            ProtoWriter.WriteFieldHeader(2, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
             ProtoWriter.WriteBoolean(field_value, dest);
         }
         static global::System.Collections.Generic.KeyValuePair<global::GameModel.TutorialType, bool> Read(global::System.Collections.Generic.KeyValuePair<global::GameModel.TutorialType, bool> value, ProtoReader source)
@@ -194,7 +194,7 @@ namespace GameSerializer
         static void Write(global::System.Collections.Generic.KeyValuePair<int, global::GameModel.LevelData> value, ProtoBuf.ProtoWriter dest)
         {
             int field_key = value.Key;
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
             ProtoWriter.WriteInt32(field_key, dest);
             global::GameModel.LevelData field_value = value.Value;
             // A null level writes only tag 1. Reading such an entry leaves val at the incoming
@@ -234,10 +234,10 @@ namespace GameSerializer
         static void Write(global::System.Collections.Generic.KeyValuePair<int, int> value, ProtoBuf.ProtoWriter dest)
         {
             int field_key = value.Key;
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
             ProtoWriter.WriteInt32(field_key, dest);
             int field_value = value.Value;
-            ProtoWriter.WriteFieldHeader(2, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
             ProtoWriter.WriteInt32(field_value, dest);
         }
         static global::System.Collections.Generic.KeyValuePair<int, int> Read(global::System.Collections.Generic.KeyValuePair<int, int> value, ProtoReader source)
@@ -263,10 +263,10 @@ namespace GameSerializer
         static void Write(global::System.Collections.Generic.KeyValuePair<int, bool> value, ProtoBuf.ProtoWriter dest)
         {
             int field_key = value.Key;
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
             ProtoWriter.WriteInt32(field_key, dest);
             bool field_value = value.Value;
-            ProtoWriter.WriteFieldHeader(2, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
             ProtoWriter.WriteBoolean(field_value, dest);
         }
         static global::System.Collections.Generic.KeyValuePair<int, bool> Read(global::System.Collections.Generic.KeyValuePair<int, bool> value, ProtoReader source)
@@ -290,7 +290,7 @@ namespace GameSerializer
         /// </summary>
         static void Write(global::GameModel.TutorialType value, ProtoBuf.ProtoWriter dest)
         {
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
             switch (value)
             {
                 case global::GameModel.TutorialType.TargetShouldBeReached:
@@ -344,7 +344,7 @@ namespace GameSerializer
             // filled already holds; for a new one, that is what its constructor sets.
             if (field_BlockType != default(global::GameModel.BlockType))
             {
-                ProtoWriter.WriteFieldHeader(100, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(100, WireType.Variant, dest);
                 switch (field_BlockType)
                 {
                     case global::GameModel.BlockType.A:
@@ -462,7 +462,7 @@ namespace GameSerializer
             // it. GameIdCycle follows the same rule.
             if (field_VersionCode != default(int))
             {
-                ProtoWriter.WriteFieldHeader(100, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(100, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_VersionCode, dest);
             }
             string field_FileName = value.FileName;
@@ -481,7 +481,7 @@ namespace GameSerializer
             int field_GameIdCycle = value.GameIdCycle;
             if (field_GameIdCycle != default(int))
             {
-                ProtoWriter.WriteFieldHeader(400, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(400, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_GameIdCycle, dest);
             }
             SubItemToken token;
@@ -640,43 +640,43 @@ namespace GameSerializer
             // Int fields equal to 0 behave the same way.
             if (field_MusicOn != default(bool))
             {
-                ProtoWriter.WriteFieldHeader(300, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(300, WireType.Variant, dest);
                 ProtoWriter.WriteBoolean(field_MusicOn, dest);
             }
             bool field_SoundOn = value.SoundOn;
             if (field_SoundOn != default(bool))
             {
-                ProtoWriter.WriteFieldHeader(400, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(400, WireType.Variant, dest);
                 ProtoWriter.WriteBoolean(field_SoundOn, dest);
             }
             int field_LevelIdUnlocked = value.LevelIdUnlocked;
             if (field_LevelIdUnlocked != default(int))
             {
-                ProtoWriter.WriteFieldHeader(500, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(500, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_LevelIdUnlocked, dest);
             }
             int field_Skips = value.Skips;
             if (field_Skips != default(int))
             {
-                ProtoWriter.WriteFieldHeader(600, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(600, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_Skips, dest);
             }
             int field_Solutions = value.Solutions;
             if (field_Solutions != default(int))
             {
-                ProtoWriter.WriteFieldHeader(700, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(700, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_Solutions, dest);
             }
             bool field_ShowInterstitial = value.ShowInterstitial;
             if (field_ShowInterstitial != default(bool))
             {
-                ProtoWriter.WriteFieldHeader(800, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(800, WireType.Variant, dest);
                 ProtoWriter.WriteBoolean(field_ShowInterstitial, dest);
             }
             int field_InterstitialLevelId = value.InterstitialLevelId;
             if (field_InterstitialLevelId != default(int))
             {
-                ProtoWriter.WriteFieldHeader(900, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(900, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_InterstitialLevelId, dest);
             }
             bool field_DisabledVote = value.DisabledVote;
@@ -685,13 +685,13 @@ namespace GameSerializer
                 // A field key is a varint of tag × 8 + wire type. Tag 10000 gives 80000, a 3-byte
                 // header. Tags 100 to 900 here give 800 to 7200 and take 2 bytes, and tag 1 in
                 // ScoreRow takes 1.
-                ProtoWriter.WriteFieldHeader(10000, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(10000, WireType.Variant, dest);
                 ProtoWriter.WriteBoolean(field_DisabledVote, dest);
             }
             bool field_CastedVote = value.CastedVote;
             if (field_CastedVote != default(bool))
             {
-                ProtoWriter.WriteFieldHeader(10100, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(10100, WireType.Variant, dest);
                 ProtoWriter.WriteBoolean(field_CastedVote, dest);
             }
         }
@@ -771,13 +771,13 @@ namespace GameSerializer
             int field_X = value.X;
             if (field_X != default(int))
             {
-                ProtoWriter.WriteFieldHeader(100, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(100, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_X, dest);
             }
             int field_Y = value.Y;
             if (field_Y != default(int))
             {
-                ProtoWriter.WriteFieldHeader(200, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(200, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_Y, dest);
             }
         }
@@ -806,13 +806,13 @@ namespace GameSerializer
             {
                 // Tag 1 only needs to be unique within ScoreRow; nothing requires it to follow the
                 // 100-step pattern of the other tags.
-                ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_GameVersionCode, dest);
             }
             int field_GameId = value.GameId;
             if (field_GameId != default(int))
             {
-                ProtoWriter.WriteFieldHeader(100, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(100, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_GameId, dest);
             }
             System.DateTime field_Date = value.Date;
@@ -826,7 +826,7 @@ namespace GameSerializer
             {
                 // A negative value here, and in every WriteInt32 field, uses the plain varint form
                 // and takes 10 bytes.
-                ProtoWriter.WriteFieldHeader(300, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(300, WireType.Variant, dest);
                 ProtoWriter.WriteInt64(field_Score, dest);
             }
         }
@@ -866,7 +866,7 @@ namespace GameSerializer
             int field_VersionCode = value.VersionCode;
             if (field_VersionCode != default(int))
             {
-                ProtoWriter.WriteFieldHeader(100, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(100, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_VersionCode, dest);
             }
             SubItemToken token;
@@ -896,25 +896,25 @@ namespace GameSerializer
             int field_Code1 = value.Code1;
             if (field_Code1 != default(int))
             {
-                ProtoWriter.WriteFieldHeader(2000, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(2000, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_Code1, dest);
             }
             int field_Code2 = value.Code2;
             if (field_Code2 != default(int))
             {
-                ProtoWriter.WriteFieldHeader(2001, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(2001, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_Code2, dest);
             }
             int field_Code3 = value.Code3;
             if (field_Code3 != default(int))
             {
-                ProtoWriter.WriteFieldHeader(2002, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(2002, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_Code3, dest);
             }
             int field_InterstitialRotation = value.InterstitialRotation;
             if (field_InterstitialRotation != default(int))
             {
-                ProtoWriter.WriteFieldHeader(2003, WireType.Varint, dest);
+                ProtoWriter.WriteFieldHeader(2003, WireType.Variant, dest);
                 ProtoWriter.WriteInt32(field_InterstitialRotation, dest);
             }
         }
