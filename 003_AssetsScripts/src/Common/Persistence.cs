@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using GameModel;
+using GameSerializer;
 using ProtoBuf.Meta;
 using UnityEngine;
 

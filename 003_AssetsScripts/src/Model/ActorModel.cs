@@ -5,9 +5,7 @@ using UnityEngine;
 using GameSerializer;
 using Assets.Scripts.Box2D;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.Persistence;
 using Assets.Scripts.Runtime;
-using Assets.Scripts.Serialization;
 
 namespace Assets.Scripts.Model
 {
@@ -45,7 +43,7 @@ namespace Assets.Scripts.Model
       Transform = transform;
       if (AudioSource)
       {
-        AudioSource.enabled = Database.Player.SoundOn;
+        AudioSource.enabled = Persistence.Database.Player.SoundOn;
       }
     }
 

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Runtime;
-using Assets.Scripts.Serialization;
 using GameModel;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using Assets.Scripts.Box2D;
 using Assets.Scripts.Common;
 using Assets.Scripts.Runtime;
-using Assets.Scripts.Serialization;
 using GameModel;
 
 namespace Assets.Scripts.Model

@@ -91,14 +91,14 @@ namespace Assets.Scripts.Runtime {
 				return;
 			}
 
-			if (blockType == BlockType.Undo) {
+			if (blockType == BlockType.UndoButton) {
 				level.Undo();
 				// Undo keeps this state, so input is unblocked again.
 				ignoreEvents = false;
 				return;
 			}
 
-			if (blockType == BlockType.RemoveAll) {
+			if (blockType == BlockType.RemoveButton) {
 				model.SetGameState(new RemoveBlocksGameState(model));
 				return;
 			}

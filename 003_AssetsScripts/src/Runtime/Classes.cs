@@ -4,7 +4,6 @@ using Assets.Scripts.Common;
 using Assets.Scripts.Interface;
 using Assets.Scripts.Model;
 using GameModel;
-using Assets.Scripts.Prefabs.Controllers;
 using UnityEngine;
 
 namespace Assets.Scripts.Runtime

@@ -44,7 +44,7 @@ namespace Assets.Scripts.Runtime
       level.SaveToDatabase(Persistence.Database);
       Persistence.SaveDatabase();
 
-      model.SetCameraState(new WaitForFinishCameraState(model, new ObserveCameraState(model)));
+      model.SetCameraState(new WaitForFinishCameraState(model, new CameraFollowState(model, this)));
 
       model.StartCoroutine(StartPhysicsCoro());
 

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Model
+{
+    public enum BlockState
+    {
+        None,
+        Alive,
+        Broken,
+        Destroyed
+    }
+}

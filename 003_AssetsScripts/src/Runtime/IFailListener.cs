@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Runtime
+{
+    public interface IFailListener
+    {
+        void ReportFailure(Vector3 pos);
+    }
+}
