@@ -238,12 +238,12 @@ static class Scene
 
         m.SkipPanel = Make("SkipPanel", m.transform);
         p = m.SkipPanel.transform;
-        m.ButtonSkipLevel = Button("SkipLevel", p, "", -150, 0);
-        m.LabelSkipLevel = Label("SkipLevelText", m.ButtonSkipLevel.transform, "Skip level");
+        m.ButtonSkipLevel = Button("SkipLevel", p, "Skip level", -150, 0);
+        m.LabelSkipLevel = m.ButtonSkipLevel.transform.GetChild(0).GetComponent<UILabel>();
         m.LabelSkipLevelCount = Label("SkipLevelCount", m.ButtonSkipLevel.transform, "0", 0, -40);
         m.LabelSkipLevelDisabled = Label("SkipLevelDisabled", m.ButtonSkipLevel.transform, "No skips left").gameObject;
-        m.ButtonSolveLevel = Button("SolveLevel", p, "", 150, 0);
-        m.LabelSolveLevel = Label("SolveLevelText", m.ButtonSolveLevel.transform, "Solve level");
+        m.ButtonSolveLevel = Button("SolveLevel", p, "Solve level", 150, 0);
+        m.LabelSolveLevel = m.ButtonSolveLevel.transform.GetChild(0).GetComponent<UILabel>();
         m.LabelSolveLevelCount = Label("SolveLevelCount", m.ButtonSolveLevel.transform, "0", 0, -40);
         m.LabelSolveLevelDisabled = Label("SolveLevelDisabled", m.ButtonSolveLevel.transform, "No solutions left").gameObject;
         m.ButtonNoSkip = Button("NoSkip", p, "Back", 0, -150);
