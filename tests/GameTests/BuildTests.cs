@@ -35,18 +35,11 @@ namespace GameTests
             return screen.Split("ui LevelGrid/LevelButton(Clone)").Skip(1).ToArray();
         }
 
-        private static Database Load(GameRun game)
-        {
-            using (var s = File.OpenRead(Path.Combine(game.DataDir, "player.data")))
-            {
-                return (Database)Serializer.Deserialize(s, null, typeof(Database));
-            }
-        }
 
         private static int SavedBlocks(GameRun game, int levelId)
         {
             LevelData data;
-            return Load(game).World.Levels.TryGetValue(levelId, out data) ? data.Blocks.Count : 0;
+            return game.Database().World.Levels.TryGetValue(levelId, out data) ? data.Blocks.Count : 0;
         }
 
         [Fact]
@@ -216,7 +209,7 @@ namespace GameTests
             Assert.Contains("BuildPanel/BuildPlay", screen);
             Assert.Contains("ButtonBridgeCount: \"0\"", screen);
 
-            var db = Load(game);
+            var db = game.Database();
             Assert.Equal((2, 2, 1), (db.Player.Skips, db.Player.Solutions, db.Player.LevelIdUnlocked));
             LevelData solution;
             using (var s = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Resources", "Level-2.bytes")))
@@ -239,7 +232,7 @@ namespace GameTests
             Assert.Contains("SolveLevelDisabled: \"No solutions left\"", screen);
             Assert.Contains("SkipPanel/SolveLevel", screen);
             Assert.Contains("GameMenuPanel/MenuSkip", GameRun.After(output, "tap NoSkip"));
-            var db = Load(game);
+            var db = game.Database();
             Assert.Equal((0, 0, 3), (db.Player.Skips, db.Player.Solutions, db.Player.LevelIdUnlocked));
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using GameModel;
+using GameSerializer;
 using Xunit;
 
 namespace GameTests
@@ -34,6 +36,17 @@ namespace GameTests
                 process.WaitForExit();
                 Assert.True(process.ExitCode == 0, output + error.Result);
                 return output;
+            }
+        }
+
+        /// <summary>
+        /// The level database the runs saved.
+        /// </summary>
+        public Database Database()
+        {
+            using (var stream = File.OpenRead(Path.Combine(DataDir, "player.data")))
+            {
+                return (Database)new GameModelSerializer().Deserialize(stream, null, typeof(Database));
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using GameModel;
-using GameSerializer;
 using Xunit;
 
 namespace GameTests
@@ -23,13 +22,6 @@ namespace GameTests
             return string.Concat(Enumerable.Range(0, p.Length / 4).Select(i => GameRun.Drag(p[4 * i], p[4 * i + 1], p[4 * i + 2], p[4 * i + 3])));
         }
 
-        public static Database Load(GameRun game)
-        {
-            using (var stream = File.OpenRead(Path.Combine(game.DataDir, "player.data")))
-            {
-                return (Database)new GameModelSerializer().Deserialize(stream, null, typeof(Database));
-            }
-        }
 
         /// <summary>
         /// The screens printed after every command that starts so, in order.
@@ -63,7 +55,7 @@ namespace GameTests
             Assert.Contains("camera at (24.0, 8.0)", play);
             Assert.Contains("icon_unlocked]\nui LevelButton(Clone)/Number: \"02\"", GameRun.After(output, "wait 2"));
             Assert.DoesNotContain("interstitial shown", output);
-            var db = Load(game);
+            var db = game.Database();
             Assert.Equal(3, db.World.MapStars[1]);
             Assert.Equal(1, db.Player.LevelIdUnlocked);
         }
@@ -86,7 +78,7 @@ namespace GameTests
             Assert.Equal(2, Count(output, "sound Destroy"));
             // The banner moved away and hid itself.
             Assert.DoesNotContain("Level Failed", GameRun.After(output, "wait 10"));
-            var db = Load(game);
+            var db = game.Database();
             Assert.False(db.World.MapStars.ContainsKey(2));
             Assert.Equal(1, db.Player.LevelIdUnlocked);
         }
@@ -102,7 +94,7 @@ namespace GameTests
             Assert.Contains("InformationText: \"Level Completed\"", plays[1]);
             Assert.Contains("sound Stress", plays[1]);
             Assert.Equal(1, Count(plays[1], "ui Stars/Star"));
-            Assert.Equal(3, Load(game).World.MapStars[1]);
+            Assert.Equal(3, game.Database().World.MapStars[1]);
         }
 
         [Fact]
@@ -130,7 +122,7 @@ namespace GameTests
             }
             Assert.Equal(Lines(plays[0], "sound "), Lines(plays[1], "sound "));
             // Play saved the design; nothing else did.
-            Assert.Equal(4, Load(game).World.Levels[1].Blocks.Count);
+            Assert.Equal(4, game.Database().World.Levels[1].Blocks.Count);
         }
 
         [Fact]
@@ -141,7 +133,7 @@ namespace GameTests
                 "level 4;tap SelectPlay;tap BuildMenu;tap MenuSkip;tap SolveLevel;tap BuildPlay;wait 900;tap PlayContinue");
             Assert.Contains("Level Completed", output);
             Assert.DoesNotContain("interstitial shown", output);
-            var db = Load(game);
+            var db = game.Database();
             Assert.True(db.Player.ShowInterstitial);
             Assert.Equal(4, db.Player.InterstitialLevelId);
 
@@ -149,7 +141,7 @@ namespace GameTests
             output = game.Run("tap MainPlay;" + again + again);
             Assert.Contains("interstitial shown", Screens(output, "wait 2")[0]);
             Assert.Equal(1, Count(output, "interstitial shown"));
-            db = Load(game);
+            db = game.Database();
             Assert.False(db.Player.ShowInterstitial);
             Assert.True(db.World.MapInterstitials.ContainsKey(4));
         }

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using Assets.Scripts.Common;
 using GameModel;
-using GameSerializer;
 using UnityEngine;
 using Xunit;
 
@@ -10,13 +9,6 @@ namespace GameTests
 {
     public class StartTests
     {
-        private static Database ReadDatabase(GameRun game)
-        {
-            using (var stream = File.OpenRead(Path.Combine(game.DataDir, "player.data")))
-            {
-                return (Database)new GameModelSerializer().Deserialize(stream, null, typeof(Database));
-            }
-        }
 
         [Fact]
         public void StartReachesTheMainMenu()
@@ -37,7 +29,7 @@ namespace GameTests
             string output = game.Run("tap MainSounds;" + building);
             Assert.Contains("SoundsOff", GameRun.After(output, "tap MainSounds"));
             Assert.DoesNotContain("sound Build", output);
-            Assert.False(ReadDatabase(game).Player.SoundOn);
+            Assert.False(game.Database().Player.SoundOn);
 
             output = game.Run("wait 1;tap MainSounds;" + building);
             Assert.Contains("SoundsOff", GameRun.After(output, "wait 1"));
@@ -51,8 +43,8 @@ namespace GameTests
             var game = new GameRun();
             string output = game.Run("tap MainRate");
             Assert.Contains("open market://details?id=", output);
-            Assert.True(ReadDatabase(game).Player.CastedVote);
-            Assert.True(ReadDatabase(game).Player.DisabledVote);
+            Assert.True(game.Database().Player.CastedVote);
+            Assert.True(game.Database().Player.DisabledVote);
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace GameTests
             Assert.Equal("ui TutorialPanel/HintPressPlay [sprite hand]", Hints(undo));
             Assert.Contains("PlayStop", plays[1]);
             Assert.Equal("", Hints(GameRun.After(output, "wait 10")));
-            Assert.True(PlayTests.Load(game).Player.CompletedTutorials[TutorialType.DraggingAndStacking]);
+            Assert.True(game.Database().Player.CompletedTutorials[TutorialType.DraggingAndStacking]);
 
             output = game.Run("tap MainPlay;level 1;tap SelectPlay;tap BuildPlay");
             string build = GameRun.After(output, "tap SelectPlay");
@@ -70,7 +70,7 @@ namespace GameTests
             Assert.Equal(beams, hints.Select(h => h.Substring(h.IndexOf(" at ", StringComparison.Ordinal)).Replace(" tint #FFFFFF80", ""))
                 .OrderBy(s => s, StringComparer.Ordinal));
             // Left before its last step, the tutorial is not saved as completed.
-            Assert.False(PlayTests.Load(game).Player.CompletedTutorials.ContainsKey(TutorialType.DraggingAndStacking));
+            Assert.False(game.Database().Player.CompletedTutorials.ContainsKey(TutorialType.DraggingAndStacking));
         }
     }
 }
