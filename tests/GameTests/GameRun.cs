@@ -15,7 +15,7 @@ namespace GameTests
     {
         public readonly string DataDir = Path.Combine(Path.GetTempPath(), "bridge-tests", Guid.NewGuid().ToString("N"));
 
-        public string Run(string script, string lang = "en_US.UTF-8")
+        public string Run(string script, string lang = "en_US.UTF-8", bool errorsLogged = false)
         {
             Directory.CreateDirectory(DataDir);
             var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
@@ -35,6 +35,11 @@ namespace GameTests
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 Assert.True(process.ExitCode == 0, output + error.Result);
+                // The engine stand-in prints an exception that a message or coroutine threw.
+                if (!errorsLogged)
+                {
+                    Assert.DoesNotContain("error:", output);
+                }
                 return output;
             }
         }

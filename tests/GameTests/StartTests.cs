@@ -16,7 +16,6 @@ namespace GameTests
             string output = new GameRun().Run("tap MainPlay");
             Assert.Contains("log: Locale: en", output);
             Assert.Contains("ui MainMenuPanel/MainPlay", output);
-            Assert.DoesNotContain("error:", output);
             // The level tables are filled: level select shows the first level open.
             Assert.Contains("Icon [sprite icon_unlocked]", GameRun.After(output, "tap MainPlay"));
         }
@@ -45,6 +44,19 @@ namespace GameTests
             Assert.Contains("open market://details?id=", output);
             Assert.True(game.Database().Player.CastedVote);
             Assert.True(game.Database().Player.DisabledVote);
+        }
+
+        [Fact]
+        public void UnreadableSavesGiveFreshObjects()
+        {
+            var game = new GameRun();
+            Directory.CreateDirectory(game.DataDir);
+            File.WriteAllBytes(Path.Combine(game.DataDir, "game.data"), new byte[] { 0xFF, 0xFF });
+            File.WriteAllBytes(Path.Combine(game.DataDir, "player.data"), new byte[] { 0xFF, 0xFF });
+            string output = game.Run("tap MainPlay", errorsLogged: true);
+            Assert.Contains("error: Can't deserialize", output);
+            Assert.DoesNotContain("SoundsOff", output);
+            Assert.Contains("Icon [sprite icon_unlocked]", GameRun.After(output, "tap MainPlay"));
         }
 
         [Fact]

@@ -16,14 +16,13 @@ namespace Assets.Scripts.Common
         /// </summary>
         public static void PlaySound(string name)
         {
-            Sounds sounds = MainModel.Instance != null ? MainModel.Instance.Sounds : null;
-            if (sounds == null || string.IsNullOrEmpty(name) || !Persistence.Database.Player.SoundOn)
+            if (!Persistence.Database.Player.SoundOn)
             {
                 return;
             }
-            foreach (AudioSource source in sounds.Sources)
+            foreach (AudioSource source in MainModel.Instance.Sounds.Sources)
             {
-                if (source.clip != null && source.clip.name == name)
+                if (source.clip.name == name)
                 {
                     source.Play();
                     return;
@@ -33,12 +32,7 @@ namespace Assets.Scripts.Common
 
         public static void StopSounds()
         {
-            Sounds sounds = MainModel.Instance != null ? MainModel.Instance.Sounds : null;
-            if (sounds == null)
-            {
-                return;
-            }
-            foreach (AudioSource source in sounds.Sources)
+            foreach (AudioSource source in MainModel.Instance.Sounds.Sources)
             {
                 source.Stop();
             }
