@@ -211,11 +211,7 @@ namespace GameTests
 
             var db = game.Database();
             Assert.Equal((2, 2, 1), (db.Player.Skips, db.Player.Solutions, db.Player.LevelIdUnlocked));
-            LevelData solution;
-            using (var s = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Resources", "Level-2.bytes")))
-            {
-                solution = (LevelData)Serializer.Deserialize(s, null, typeof(LevelData));
-            }
+            LevelData solution = GameRun.Solution(2);
             Func<LevelData, string[]> edges = d => d.Blocks.Select(b => b.BlockType + " " + b.A.X + "," + b.A.Y + " " + b.B.X + "," + b.B.Y).OrderBy(e => e).ToArray();
             Assert.Equal(edges(solution), edges(db.World.Levels[2]));
         }

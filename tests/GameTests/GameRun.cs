@@ -56,6 +56,17 @@ namespace GameTests
         }
 
         /// <summary>
+        /// The bundled solution of a level, as the game ships it.
+        /// </summary>
+        public static LevelData Solution(int levelId)
+        {
+            using (var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Resources", "Level-" + levelId + ".bytes")))
+            {
+                return (LevelData)new GameModelSerializer().Deserialize(stream, null, typeof(LevelData));
+            }
+        }
+
+        /// <summary>
         /// What the screen showed after the last command whose line starts with the given text.
         /// </summary>
         public static string After(string output, string command)

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using GameModel;
-using GameSerializer;
 using Xunit;
 
 namespace GameTests
@@ -54,11 +52,7 @@ namespace GameTests
             var game = new GameRun();
             string output = game.Run(PlayTests.Level1Bridge + "tap BuildMenu;tap MenuExit;wait 2");
 
-            LevelData solution;
-            using (var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Resources", "Level-1.bytes")))
-            {
-                solution = (LevelData)new GameModelSerializer().Deserialize(stream, null, typeof(LevelData));
-            }
+            LevelData solution = GameRun.Solution(1);
             string[] lines = GameRun.After(output, "tap SelectPlay").Split('\n');
             string[] hints = lines.Where(l => l.StartsWith("sprite Level1(Clone)/LevelHint(Clone) beam_build at ", StringComparison.Ordinal)).ToArray();
             Assert.Equal(solution.Blocks.Count, hints.Length);
