@@ -71,10 +71,10 @@ namespace GameModel
 
 		public UserModel(bool initializeNew)
 		{
+			this.UserNames = new List<UserName>();
 			if (!initializeNew) return;
 
 			this.VersionCode = SerialVersionCode;
-			this.UserNames = new List<UserName>();
 		}
 
 		public void UpdateAfterDeserialization()

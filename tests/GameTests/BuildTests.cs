@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using Assets.Scripts.Model;
 using GameModel;
 using GameSerializer;
+using UnityEngine;
 using Xunit;
 
 namespace GameTests
@@ -244,6 +246,37 @@ namespace GameTests
             // Zoom 0.5 would show more than the level: it stops where the level's height fits.
             Assert.Contains("camera at (-10.7, 0.0) zoom 0.75", GameRun.After(output, "move 1 300 240"));
             Assert.Contains("camera at (-10.7, 0.0) zoom 1.00", GameRun.After(output, "move 1 700 240"));
+
+            // A pinch after a drag starts from where the first finger is: 10 pixels closer is a small step.
+            output = new GameRun().Run(Level2 + "down 0 400 240;move 0 200 240;down 1 500 240;move 0 210 240");
+            Assert.Contains("zoom 0.97", GameRun.After(output, "move 0 210 240"));
+        }
+    }
+
+    /// <summary>
+    /// In-process: the engine's objects are global, as in PhysicsTests.
+    /// </summary>
+    [Collection("Engine")]
+    public class LevelGridTests
+    {
+        [Fact]
+        public void StaticAnchorOfAnOddSizedLevelSitsWhereBlocksAreBuilt()
+        {
+            var root = new GameObject("Level");
+            root.SetActive(false);
+            var level = root.AddComponent<LevelModel>();
+            level.Width = 5;
+            level.Height = 3;
+            level.CellSize = 6.4f;
+            var anchorObject = new GameObject("Fixed");
+            anchorObject.transform.parent = root.transform;
+            anchorObject.transform.position = new Vector3(level.GridLeft + level.CellSize, level.GridBottom);
+            var anchor = anchorObject.AddComponent<Anchor>();
+            level.StaticAnchors = new[] { anchor };
+            level.Initialize();
+            Assert.Equal(new Point(1, 0), anchor.Location);
+            Assert.True(level.AnchorPosition(anchor.Location) == anchorObject.transform.position);
+            UnityEngine.Object.DestroyImmediate(root);
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Assets.Scripts.Common;
 using GameModel;
 using GameSerializer;
+using UnityEngine;
 using Xunit;
 
 namespace GameTests
@@ -92,6 +94,31 @@ namespace GameTests
             Assert.Equal(new[] { "Player", "Second" }, readUser.UserNames.ConvertAll(n => n.Name));
             Assert.Equal("second.data", readUser.SelectedDatabase.FileName);
             Assert.Equal((1, 5), (readUser.VersionCode, readUser.Code2));
+        }
+
+        [Fact]
+        public void SavingAfterTheSelectionChangedKeepsEachDatabaseInItsOwnFile()
+        {
+            var other = new UserName("other-" + Guid.NewGuid().ToString("N") + ".data", "Other");
+            var saved = new Database(other.FileName, other.Name);
+            saved.Player.Skips = 9;
+            using (var s = File.Create(Path.Combine(Application.persistentDataPath, other.FileName)))
+            {
+                Serializer.Serialize(s, saved);
+            }
+            UserName selected = Persistence.UserModel.SelectedDatabase;
+            Persistence.Database.Player.Solutions = 7;
+            Persistence.UserModel.SelectedDatabase = other;
+            try
+            {
+                Persistence.SaveDatabase();
+                Assert.Equal(9, Persistence.Database.Player.Skips);
+            }
+            finally
+            {
+                Persistence.UserModel.SelectedDatabase = selected;
+            }
+            Assert.Equal(7, Persistence.Database.Player.Solutions);
         }
 
         [Fact]

@@ -100,11 +100,16 @@ namespace Assets.Scripts.Common
             {
                 DoCreateInterstitialAndroid();
 
-                AndroidJavaObject builder = new AndroidJavaObject("com.google.android.gms.ads.AdRequest$Builder");
-                builder.Call<AndroidJavaObject>("addTestDevice", "TEST_DEVICE_ID_1");
-                builder.Call<AndroidJavaObject>("addTestDevice", "TEST_DEVICE_ID_2");
-                builder.Call<AndroidJavaObject>("addTestDevice", "TEST_DEVICE_ID_3");
-                interstitial.Call("loadAd", builder.Call<AndroidJavaObject>("build"));
+                using (AndroidJavaObject builder = new AndroidJavaObject("com.google.android.gms.ads.AdRequest$Builder"))
+                {
+                    builder.Call<AndroidJavaObject>("addTestDevice", "TEST_DEVICE_ID_1");
+                    builder.Call<AndroidJavaObject>("addTestDevice", "TEST_DEVICE_ID_2");
+                    builder.Call<AndroidJavaObject>("addTestDevice", "TEST_DEVICE_ID_3");
+                    using (AndroidJavaObject request = builder.Call<AndroidJavaObject>("build"))
+                    {
+                        interstitial.Call("loadAd", request);
+                    }
+                }
             }
             catch (Exception e)
             {

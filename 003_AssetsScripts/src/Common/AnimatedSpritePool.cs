@@ -85,8 +85,7 @@ namespace Assets.Scripts.Common
             tk2dSpriteAnimator instance = this.pool.Pop();
 
             instance.transform.localPosition = localPosition + anchor.transform.position;
-            // The tint stays on the instance after it returns to the pool and carries into later
-            // activations.
+            // The tint is reset to white when the instance returns to the pool.
             instance.Sprite.color = color;
             instance.gameObject.SetActive(true);
             instance.Play();
@@ -122,6 +121,7 @@ namespace Assets.Scripts.Common
             }
 
             animator.Stop();
+            animator.Sprite.color = Color.white;
             animator.gameObject.SetActive(false);
             this.pool.Push(animator);
         }

@@ -46,7 +46,7 @@ namespace Assets.Scripts.Common
         /// <summary>
         /// The database is cached by file name. Changing UserModel.SelectedDatabase makes the next
         /// read load or create that file. Edits to the old database are lost unless SaveDatabase
-        /// ran before the switch.
+        /// ran before that read.
         /// </summary>
         public static Database Database
         {
@@ -129,7 +129,7 @@ namespace Assets.Scripts.Common
 
         /// <summary>
         /// Nothing is written until Database has been read at least once. The file name comes from
-        /// the current selection.
+        /// the cached database, so a changed selection does not overwrite the newly selected file.
         /// </summary>
         public static void SaveDatabase()
         {
@@ -138,7 +138,7 @@ namespace Assets.Scripts.Common
                 return;
             }
 
-            using (FileStream s = File.Create(persistentDataPath + "/" + UserModel.SelectedDatabase.FileName))
+            using (FileStream s = File.Create(persistentDataPath + "/" + currentDatabase.FileName))
             {
                 Serializer.Serialize(s, currentDatabase);
             }

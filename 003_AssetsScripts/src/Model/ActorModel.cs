@@ -52,9 +52,9 @@ namespace Assets.Scripts.Model
       // Checking only after initialization avoids querying a body that has not been created yet.
       if (Chasis.IsInitialized && F.CheckCollisions(Chasis.Body, Constants.LayerDeadlyMask))
       {
-        // Destroy removes this game object, but the loop still runs this frame, so a later wheel
-        // hit can call Destroy again.
+        // Destroy removes this game object and frees the bodies, so nothing more is checked.
         Destroy();
+        return;
       }
       for (int i = 0; i < Wheels.Length; i++)
       {
@@ -66,6 +66,7 @@ namespace Assets.Scripts.Model
         if (F.CheckCollisions(wheel.Body, Constants.LayerDeadlyMask))
         {
           Destroy();
+          return;
         }
       }
     }

@@ -272,6 +272,7 @@ namespace Assets.Scripts.Model {
         /// </summary>
         private void UpdateBrokenBlock(float dt) {
             for (var i = 0; i < segments.Count; ++i) F.LoadTransform(bodies[i], segments[i].Transform);
+            if (attachmentBody != 0) F.LoadTransform(attachmentBody, attachment.Transform);
             if (breakTime <= 0) return;
             breakTime -= dt;
             // The 15 * dt rate matches the hard-stress rate in UpdateAliveBlock, so the colour
@@ -329,11 +330,12 @@ namespace Assets.Scripts.Model {
 
                 // Any segment touching a deadly layer is hidden and disabled and the whole block
                 // counts as destroyed; the loop keeps going, so one frame can report failure more
-                // than once.
+                // than once, but the rope joint is destroyed only the first time.
                 if (!F.CheckCollisions(body, Constants.LayerDeadlyMask)) continue;
                 segments[i].GameObject.SetActive(false);
                 F.EnableBody(body, false);
-                F.DestroyJoint(ropeJoint);
+                if (ropeJoint != 0) F.DestroyJoint(ropeJoint);
+                ropeJoint = 0;
                 blockState = BlockState.Destroyed;
                 ReportFailure();
                 Sounds.PlaySound(SoundBreak);

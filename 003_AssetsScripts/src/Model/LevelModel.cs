@@ -200,18 +200,17 @@ namespace Assets.Scripts.Model {
         public float GridTop { get { return GridHeight / 2; } }
 
         public Vector3 AnchorPosition(int x, int y) {
-            // Width / 2 uses integer division, so an odd Width puts the centre half a cell off.
-            // Width 5 with CellSize 6.4 maps x = 0 to -12.8.
-            return new Vector3((x - Width / 2) * CellSize, (y - Height / 2) * CellSize);
+            // Point 0 lies on the grid's left and bottom edges, also for an odd Width or Height:
+            // Width 5 with CellSize 6.4 maps x = 0 to -16.
+            return new Vector3((x - Width / 2f) * CellSize, (y - Height / 2f) * CellSize);
         }
 
         public Vector3 AnchorPosition(Point p) {
-            return new Vector3((p.X - Width / 2) * CellSize, (p.Y - Height / 2) * CellSize);
+            return new Vector3((p.X - Width / 2f) * CellSize, (p.Y - Height / 2f) * CellSize);
         }
 
         public Point GridPoint(Vector3 v) {
-            // Inverse of AnchorPosition, with halves rounded away from zero. Because of the float
-            // Width / 2.0, it matches AnchorPosition only for even sizes.
+            // Inverse of AnchorPosition, with halves rounded away from zero.
             return new Point((int)Math.Round(v.x / CellSize + Width / 2.0f, MidpointRounding.AwayFromZero),
                 (int)Math.Round(v.y / CellSize + Height / 2.0f, MidpointRounding.AwayFromZero));
         }

@@ -50,7 +50,8 @@ namespace Assets.Scripts.Model {
 		}
 
 		private void OnDestroy() {
-			if (IsInitialized)
+			// The body exists from the start routine on, even while the joint still waits.
+			if (Body != 0)
 				F.DestroyBody(Body);
 		}
 

@@ -10,6 +10,7 @@ namespace Assets.Scripts.Runtime
     {
         private readonly int firstFinger;
         private readonly Vector3 firstFingerPosition;
+        private Vector3 currentFingerPosition;
         private readonly Vector3 cameraStartPosition;
         private readonly Camera mainCamera;
         private readonly tk2dCamera tk2DCamera;
@@ -24,6 +25,7 @@ namespace Assets.Scripts.Runtime
             tk2DCamera = model.MainCamera;
             mainCamera = model.MainCamera.camera;
             firstFingerPosition = pos;
+            currentFingerPosition = pos;
             cameraStartPosition = mainCamera.transform.position;
             level = model.CurrentLevel;
         }
@@ -41,6 +43,7 @@ namespace Assets.Scripts.Runtime
         {
             if (finger != firstFinger)
                 return;
+            currentFingerPosition = pos;
             pos = mainCamera.ScreenToWorldPoint(pos);
             // The start point is converted with the current camera, so both points share one
             // projection.
@@ -52,11 +55,11 @@ namespace Assets.Scripts.Runtime
 
         public override void OnTouchDown(int touchCount, Vector3 pos, int finger)
         {
-            // A second finger turns the drag into a pinch, keeping the original touch position and
-            // finishing state.
+            // A second finger turns the drag into a pinch from where the first finger is now, keeping
+            // the finishing state.
             if (touchCount == 2)
             {
-                model.SetCameraState(new ObserveScaleCameraState(model, firstFingerPosition, firstFinger, pos, finger,
+                model.SetCameraState(new ObserveScaleCameraState(model, currentFingerPosition, firstFinger, pos, finger,
                                                                  finishState));
             }
         }
