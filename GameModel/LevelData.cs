@@ -4,25 +4,16 @@ using ProtoBuf;
 namespace GameModel
 {
 	/// <summary>
-	/// The serializer stores A to G as 0 to 6, Target as 1000 and Exit as 1100, and each member's
-	/// value is its wire number. The game names the same values by what they stand for:
-	/// None is A, BridgeButton is B, PresserButton is C, DropBlockButton is D, UndoButton is E and
-	/// RemoveButton is F. G is unused.
+	/// Each member's value is its wire number in the serializer. G is unused.
 	/// </summary>
 	public enum BlockType
 	{
-		A = 0,
-		None = A,
-		B = 1,
-		BridgeButton = B,
-		C = 2,
-		PresserButton = C,
-		D = 3,
-		DropBlockButton = D,
-		E = 4,
-		UndoButton = E,
-		F = 5,
-		RemoveButton = F,
+		None = 0,
+		BridgeButton = 1,
+		PresserButton = 2,
+		DropBlockButton = 3,
+		UndoButton = 4,
+		RemoveButton = 5,
 		G = 6,
 		Target = 1000,
 		Exit = 1100

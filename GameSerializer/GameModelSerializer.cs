@@ -62,22 +62,22 @@ namespace GameSerializer
             // below and in both switches of BlockData, or writing it throws.
             switch (value)
             {
-                case global::GameModel.BlockType.A:
+                case global::GameModel.BlockType.None:
                     ProtoWriter.WriteInt32((int)(0), dest);
                     break;
-                case global::GameModel.BlockType.B:
+                case global::GameModel.BlockType.BridgeButton:
                     ProtoWriter.WriteInt32((int)(1), dest);
                     break;
-                case global::GameModel.BlockType.C:
+                case global::GameModel.BlockType.PresserButton:
                     ProtoWriter.WriteInt32((int)(2), dest);
                     break;
-                case global::GameModel.BlockType.D:
+                case global::GameModel.BlockType.DropBlockButton:
                     ProtoWriter.WriteInt32((int)(3), dest);
                     break;
-                case global::GameModel.BlockType.E:
+                case global::GameModel.BlockType.UndoButton:
                     ProtoWriter.WriteInt32((int)(4), dest);
                     break;
-                case global::GameModel.BlockType.F:
+                case global::GameModel.BlockType.RemoveButton:
                     ProtoWriter.WriteInt32((int)(5), dest);
                     break;
                 case global::GameModel.BlockType.G:
@@ -101,12 +101,12 @@ namespace GameSerializer
             int raw = source.ReadInt32();
             switch (raw)
             {
-                case 0: result = global::GameModel.BlockType.A; break;
-                case 1: result = global::GameModel.BlockType.B; break;
-                case 2: result = global::GameModel.BlockType.C; break;
-                case 3: result = global::GameModel.BlockType.D; break;
-                case 4: result = global::GameModel.BlockType.E; break;
-                case 5: result = global::GameModel.BlockType.F; break;
+                case 0: result = global::GameModel.BlockType.None; break;
+                case 1: result = global::GameModel.BlockType.BridgeButton; break;
+                case 2: result = global::GameModel.BlockType.PresserButton; break;
+                case 3: result = global::GameModel.BlockType.DropBlockButton; break;
+                case 4: result = global::GameModel.BlockType.UndoButton; break;
+                case 5: result = global::GameModel.BlockType.RemoveButton; break;
                 case 6: result = global::GameModel.BlockType.G; break;
                 case 1000: result = global::GameModel.BlockType.Target; break;
                 case 1100: result = global::GameModel.BlockType.Exit; break;
@@ -347,22 +347,22 @@ namespace GameSerializer
                 ProtoWriter.WriteFieldHeader(100, WireType.Variant, dest);
                 switch (field_BlockType)
                 {
-                    case global::GameModel.BlockType.A:
+                    case global::GameModel.BlockType.None:
                         ProtoWriter.WriteInt32((int)(0), dest);
                         break;
-                    case global::GameModel.BlockType.B:
+                    case global::GameModel.BlockType.BridgeButton:
                         ProtoWriter.WriteInt32((int)(1), dest);
                         break;
-                    case global::GameModel.BlockType.C:
+                    case global::GameModel.BlockType.PresserButton:
                         ProtoWriter.WriteInt32((int)(2), dest);
                         break;
-                    case global::GameModel.BlockType.D:
+                    case global::GameModel.BlockType.DropBlockButton:
                         ProtoWriter.WriteInt32((int)(3), dest);
                         break;
-                    case global::GameModel.BlockType.E:
+                    case global::GameModel.BlockType.UndoButton:
                         ProtoWriter.WriteInt32((int)(4), dest);
                         break;
-                    case global::GameModel.BlockType.F:
+                    case global::GameModel.BlockType.RemoveButton:
                         ProtoWriter.WriteInt32((int)(5), dest);
                         break;
                     case global::GameModel.BlockType.G:
@@ -412,12 +412,12 @@ namespace GameSerializer
                         int raw = source.ReadInt32();
                         switch (raw)
                         {
-                            case 0: field_BlockType = global::GameModel.BlockType.A; break;
-                            case 1: field_BlockType = global::GameModel.BlockType.B; break;
-                            case 2: field_BlockType = global::GameModel.BlockType.C; break;
-                            case 3: field_BlockType = global::GameModel.BlockType.D; break;
-                            case 4: field_BlockType = global::GameModel.BlockType.E; break;
-                            case 5: field_BlockType = global::GameModel.BlockType.F; break;
+                            case 0: field_BlockType = global::GameModel.BlockType.None; break;
+                            case 1: field_BlockType = global::GameModel.BlockType.BridgeButton; break;
+                            case 2: field_BlockType = global::GameModel.BlockType.PresserButton; break;
+                            case 3: field_BlockType = global::GameModel.BlockType.DropBlockButton; break;
+                            case 4: field_BlockType = global::GameModel.BlockType.UndoButton; break;
+                            case 5: field_BlockType = global::GameModel.BlockType.RemoveButton; break;
                             case 6: field_BlockType = global::GameModel.BlockType.G; break;
                             case 1000: field_BlockType = global::GameModel.BlockType.Target; break;
                             case 1100: field_BlockType = global::GameModel.BlockType.Exit; break;
