@@ -63,31 +63,31 @@ namespace GameSerializer
             switch (value)
             {
                 case global::GameModel.BlockType.None:
-                    ProtoWriter.WriteInt32((int)(0), dest);
+                    ProtoWriter.WriteInt32(0, dest);
                     break;
                 case global::GameModel.BlockType.BridgeButton:
-                    ProtoWriter.WriteInt32((int)(1), dest);
+                    ProtoWriter.WriteInt32(1, dest);
                     break;
                 case global::GameModel.BlockType.PresserButton:
-                    ProtoWriter.WriteInt32((int)(2), dest);
+                    ProtoWriter.WriteInt32(2, dest);
                     break;
                 case global::GameModel.BlockType.DropBlockButton:
-                    ProtoWriter.WriteInt32((int)(3), dest);
+                    ProtoWriter.WriteInt32(3, dest);
                     break;
                 case global::GameModel.BlockType.UndoButton:
-                    ProtoWriter.WriteInt32((int)(4), dest);
+                    ProtoWriter.WriteInt32(4, dest);
                     break;
                 case global::GameModel.BlockType.RemoveButton:
-                    ProtoWriter.WriteInt32((int)(5), dest);
+                    ProtoWriter.WriteInt32(5, dest);
                     break;
                 case global::GameModel.BlockType.G:
-                    ProtoWriter.WriteInt32((int)(6), dest);
+                    ProtoWriter.WriteInt32(6, dest);
                     break;
                 case global::GameModel.BlockType.Target:
-                    ProtoWriter.WriteInt32((int)(1000), dest);
+                    ProtoWriter.WriteInt32(1000, dest);
                     break;
                 case global::GameModel.BlockType.Exit:
-                    ProtoWriter.WriteInt32((int)(1100), dest);
+                    ProtoWriter.WriteInt32(1100, dest);
                     break;
                 default:
                     ProtoWriter.ThrowEnumException(dest, value);
@@ -131,22 +131,22 @@ namespace GameSerializer
             switch (key)
             {
                 case global::GameModel.TutorialType.TargetShouldBeReached:
-                    ProtoWriter.WriteInt32((int)(0), dest);
+                    ProtoWriter.WriteInt32(0, dest);
                     break;
                 case global::GameModel.TutorialType.DraggingAndStacking:
-                    ProtoWriter.WriteInt32((int)(100), dest);
+                    ProtoWriter.WriteInt32(100, dest);
                     break;
                 case global::GameModel.TutorialType.DraggingAndStacking100Points:
-                    ProtoWriter.WriteInt32((int)(200), dest);
+                    ProtoWriter.WriteInt32(200, dest);
                     break;
                 case global::GameModel.TutorialType.DraggingAndStacking50Points:
-                    ProtoWriter.WriteInt32((int)(300), dest);
+                    ProtoWriter.WriteInt32(300, dest);
                     break;
                 case global::GameModel.TutorialType.StepSoundEffect:
-                    ProtoWriter.WriteInt32((int)(400), dest);
+                    ProtoWriter.WriteInt32(400, dest);
                     break;
                 case global::GameModel.TutorialType.TileDeletionTutorial:
-                    ProtoWriter.WriteInt32((int)(500), dest);
+                    ProtoWriter.WriteInt32(500, dest);
                     break;
                 default:
                     ProtoWriter.ThrowEnumException(dest, key);
@@ -188,8 +188,7 @@ namespace GameSerializer
                 }
             // Missing fields keep the parts of the incoming pair. Callers pass default, so a
             // missing key gives default(TutorialType) and a missing flag gives false.
-            value = new global::System.Collections.Generic.KeyValuePair<global::GameModel.TutorialType, bool>(key, val);
-            return value;
+            return new global::System.Collections.Generic.KeyValuePair<global::GameModel.TutorialType, bool>(key, val);
         }
         static void Write(global::System.Collections.Generic.KeyValuePair<int, global::GameModel.LevelData> value, ProtoBuf.ProtoWriter dest)
         {
@@ -224,8 +223,7 @@ namespace GameSerializer
                         if (readLevel is not null) val = readLevel; break;
                     default: source.SkipField(); break;
                 }
-            value = new global::System.Collections.Generic.KeyValuePair<int, global::GameModel.LevelData>(key, val);
-            return value;
+            return new global::System.Collections.Generic.KeyValuePair<int, global::GameModel.LevelData>(key, val);
         }
         /// <summary>
         /// Each MapStars entry is its own sub-message; for example, level 3 with 2 stars becomes
@@ -254,8 +252,7 @@ namespace GameSerializer
                 }
             // A field missing from the data stays as in the incoming pair, which callers pass as
             // default, so it reads as 0.
-            value = new global::System.Collections.Generic.KeyValuePair<int, int>(key, val);
-            return value;
+            return new global::System.Collections.Generic.KeyValuePair<int, int>(key, val);
         }
         /// <summary>
         /// This uses the same layout as the int pair, with the flag written as a varint bool.
@@ -281,8 +278,7 @@ namespace GameSerializer
                     case 2: val = source.ReadBoolean(); break;
                     default: source.SkipField(); break;
                 }
-            value = new global::System.Collections.Generic.KeyValuePair<int, bool>(key, val);
-            return value;
+            return new global::System.Collections.Generic.KeyValuePair<int, bool>(key, val);
         }
         /// <summary>
         /// A standalone TutorialType is written as field 1, using the same numbers as the key of a
@@ -294,22 +290,22 @@ namespace GameSerializer
             switch (value)
             {
                 case global::GameModel.TutorialType.TargetShouldBeReached:
-                    ProtoWriter.WriteInt32((int)(0), dest);
+                    ProtoWriter.WriteInt32(0, dest);
                     break;
                 case global::GameModel.TutorialType.DraggingAndStacking:
-                    ProtoWriter.WriteInt32((int)(100), dest);
+                    ProtoWriter.WriteInt32(100, dest);
                     break;
                 case global::GameModel.TutorialType.DraggingAndStacking100Points:
-                    ProtoWriter.WriteInt32((int)(200), dest);
+                    ProtoWriter.WriteInt32(200, dest);
                     break;
                 case global::GameModel.TutorialType.DraggingAndStacking50Points:
-                    ProtoWriter.WriteInt32((int)(300), dest);
+                    ProtoWriter.WriteInt32(300, dest);
                     break;
                 case global::GameModel.TutorialType.StepSoundEffect:
-                    ProtoWriter.WriteInt32((int)(400), dest);
+                    ProtoWriter.WriteInt32(400, dest);
                     break;
                 case global::GameModel.TutorialType.TileDeletionTutorial:
-                    ProtoWriter.WriteInt32((int)(500), dest);
+                    ProtoWriter.WriteInt32(500, dest);
                     break;
                 default:
                     ProtoWriter.ThrowEnumException(dest, value);
@@ -348,31 +344,31 @@ namespace GameSerializer
                 switch (field_BlockType)
                 {
                     case global::GameModel.BlockType.None:
-                        ProtoWriter.WriteInt32((int)(0), dest);
+                        ProtoWriter.WriteInt32(0, dest);
                         break;
                     case global::GameModel.BlockType.BridgeButton:
-                        ProtoWriter.WriteInt32((int)(1), dest);
+                        ProtoWriter.WriteInt32(1, dest);
                         break;
                     case global::GameModel.BlockType.PresserButton:
-                        ProtoWriter.WriteInt32((int)(2), dest);
+                        ProtoWriter.WriteInt32(2, dest);
                         break;
                     case global::GameModel.BlockType.DropBlockButton:
-                        ProtoWriter.WriteInt32((int)(3), dest);
+                        ProtoWriter.WriteInt32(3, dest);
                         break;
                     case global::GameModel.BlockType.UndoButton:
-                        ProtoWriter.WriteInt32((int)(4), dest);
+                        ProtoWriter.WriteInt32(4, dest);
                         break;
                     case global::GameModel.BlockType.RemoveButton:
-                        ProtoWriter.WriteInt32((int)(5), dest);
+                        ProtoWriter.WriteInt32(5, dest);
                         break;
                     case global::GameModel.BlockType.G:
-                        ProtoWriter.WriteInt32((int)(6), dest);
+                        ProtoWriter.WriteInt32(6, dest);
                         break;
                     case global::GameModel.BlockType.Target:
-                        ProtoWriter.WriteInt32((int)(1000), dest);
+                        ProtoWriter.WriteInt32(1000, dest);
                         break;
                     case global::GameModel.BlockType.Exit:
-                        ProtoWriter.WriteInt32((int)(1100), dest);
+                        ProtoWriter.WriteInt32(1100, dest);
                         break;
                     default:
                         ProtoWriter.ThrowEnumException(dest, field_BlockType);
@@ -597,8 +593,7 @@ namespace GameSerializer
                         // returned is filled in place and the setter is not called. Reading into a
                         // LevelData whose Blocks already has entries keeps those entries and adds
                         // the saved blocks after them.
-                        List<global::GameModel.BlockData> newBlocks = ReferenceEquals(originalBlocks, blocks) ? null : blocks;
-                        if (newBlocks is not null) value.Blocks = newBlocks;
+                        if (!ReferenceEquals(originalBlocks, blocks)) value.Blocks = blocks;
                         break;
                     default:
                         if (value is null) { value = new global::GameModel.LevelData(); ProtoReader.NoteObject(value, source); }
@@ -716,8 +711,7 @@ namespace GameSerializer
                         // key already present. A tutorial key repeated in the data, or already in
                         // CompletedTutorials before the read, therefore aborts the whole read.
                         do { token = ProtoReader.StartSubItem(source); var entry = Read(default(global::System.Collections.Generic.KeyValuePair<global::GameModel.TutorialType, bool>), source); ProtoReader.EndSubItem(token, source); ((ICollection<global::System.Collections.Generic.KeyValuePair<global::GameModel.TutorialType, bool>>)tutorials).Add(entry); } while (source.TryReadFieldHeader(tutorialsField));
-                        global::System.Collections.Generic.Dictionary<global::GameModel.TutorialType, bool> newTutorials = ReferenceEquals(originalTutorials, tutorials) ? null : tutorials;
-                        if (newTutorials is not null) value.CompletedTutorials = newTutorials;
+                        if (!ReferenceEquals(originalTutorials, tutorials)) value.CompletedTutorials = tutorials;
                         break;
                     case 300:
                         if (value is null) { value = new global::GameModel.PlayerData(); ProtoReader.NoteObject(value, source); }
@@ -938,8 +932,7 @@ namespace GameSerializer
                         // As with blocks, each name is a new object appended to any existing list,
                         // and only a newly created list is assigned back.
                         do { token = ProtoReader.StartSubItem(source); var userName = Read((global::GameModel.UserName)null, source); ProtoReader.EndSubItem(token, source); userNames.Add(userName); } while (source.TryReadFieldHeader(userNamesField));
-                        List<global::GameModel.UserName> newUserNames = ReferenceEquals(originalUserNames, userNames) ? null : userNames;
-                        if (newUserNames is not null) value.UserNames = newUserNames;
+                        if (!ReferenceEquals(originalUserNames, userNames)) value.UserNames = userNames;
                         break;
                     case 300:
                         if (value is null) { value = new global::GameModel.UserModel(); ProtoReader.NoteObject(value, source); }
@@ -1080,8 +1073,7 @@ namespace GameSerializer
                         // dictionary Levels already holds, and a level number that repeats or is
                         // already present throws and aborts the read.
                         do { token = ProtoReader.StartSubItem(source); var levelEntry = Read(default(global::System.Collections.Generic.KeyValuePair<int, global::GameModel.LevelData>), source); ProtoReader.EndSubItem(token, source); ((ICollection<global::System.Collections.Generic.KeyValuePair<int, global::GameModel.LevelData>>)levels).Add(levelEntry); } while (source.TryReadFieldHeader(levelsField));
-                        global::System.Collections.Generic.Dictionary<int, global::GameModel.LevelData> newLevels = ReferenceEquals(originalLevels, levels) ? null : levels;
-                        if (newLevels is not null) value.Levels = newLevels;
+                        if (!ReferenceEquals(originalLevels, levels)) value.Levels = levels;
                         break;
                     case 200:
                         if (value is null) { value = new global::GameModel.WorldData(); ProtoReader.NoteObject(value, source); }
@@ -1092,8 +1084,7 @@ namespace GameSerializer
                         // Entries go into the existing MapStars dictionary when there is one, and
                         // a duplicate key throws here as well.
                         do { token = ProtoReader.StartSubItem(source); var starsEntry = Read(default(global::System.Collections.Generic.KeyValuePair<int, int>), source); ProtoReader.EndSubItem(token, source); ((ICollection<global::System.Collections.Generic.KeyValuePair<int, int>>)mapStars).Add(starsEntry); } while (source.TryReadFieldHeader(mapStarsField));
-                        global::System.Collections.Generic.Dictionary<int, int> newMapStars = ReferenceEquals(originalMapStars, mapStars) ? null : mapStars;
-                        if (newMapStars is not null) value.MapStars = newMapStars;
+                        if (!ReferenceEquals(originalMapStars, mapStars)) value.MapStars = mapStars;
                         break;
                     case 300:
                         if (value is null) { value = new global::GameModel.WorldData(); ProtoReader.NoteObject(value, source); }
@@ -1104,8 +1095,7 @@ namespace GameSerializer
                         // The same merge and duplicate-key rule as MapStars applies to
                         // MapInterstitials.
                         do { token = ProtoReader.StartSubItem(source); var interstitialEntry = Read(default(global::System.Collections.Generic.KeyValuePair<int, bool>), source); ProtoReader.EndSubItem(token, source); ((ICollection<global::System.Collections.Generic.KeyValuePair<int, bool>>)mapInterstitials).Add(interstitialEntry); } while (source.TryReadFieldHeader(mapInterstitialsField));
-                        global::System.Collections.Generic.Dictionary<int, bool> newMapInterstitials = ReferenceEquals(originalMapInterstitials, mapInterstitials) ? null : mapInterstitials;
-                        if (newMapInterstitials is not null) value.MapInterstitials = newMapInterstitials;
+                        if (!ReferenceEquals(originalMapInterstitials, mapInterstitials)) value.MapInterstitials = mapInterstitials;
                         break;
                     default:
                         if (value is null) { value = new global::GameModel.WorldData(); ProtoReader.NoteObject(value, source); }
