@@ -78,18 +78,18 @@ namespace Assets.Scripts.Model {
 
 			// The tractor sits at index 0 and is the only actor when Trailers is empty, so Last()
 			// is the rearmost trailer and objects[0] is the tractor.
-			var tractor = objects.Last();
+			var rearmost = objects.Last();
 			if (!Finished)
-				Finished = PointReached(tractor, CompletePos);
+				Finished = PointReached(rearmost, CompletePos);
 
 			// Passing EndPos destroys every actor, and actorsDestroyed stops any further checks.
-			if (PointReached(tractor, EndPos))
-				DestoryActors();
+			if (PointReached(rearmost, EndPos))
+				DestroyActors();
 
-			var trailer1 = objects[0];
-			if (!trailer1.ApproachPositionReached && PointReached(trailer1, ApproachPos)) {
-				trailer1.ApproachPositionReached = true;
-				Sounds.PlaySound(trailer1.SoundApproach);
+			var tractor = objects[0];
+			if (!tractor.ApproachPositionReached && PointReached(tractor, ApproachPos)) {
+				tractor.ApproachPositionReached = true;
+				Sounds.PlaySound(tractor.SoundApproach);
 			}
 		}
 
@@ -182,10 +182,10 @@ namespace Assets.Scripts.Model {
 
 		private void OnDestroy() {
 			if (Started && !actorsDestroyed)
-				DestoryActors();
+				DestroyActors();
 		}
 
-		private void DestoryActors() {
+		private void DestroyActors() {
 			if (actorsDestroyed)
 				return;
 

@@ -262,14 +262,13 @@ namespace Assets.Scripts.Runtime
     {
       levelBody = F.CreateBody(true, false);
       F.SetTransform(levelBody, 0, 0, 0);
-      Shape[] shapeChangers = level.GetComponentsInChildren<Shape>();
-      foreach (Shape shapeChanger in shapeChangers)
+      foreach (Shape shape in level.GetComponentsInChildren<Shape>())
       {
         // Only shapes on a layer inside the level physics mask get fixtures on the static level
         // body.
-        if ((1 << shapeChanger.gameObject.layer & Constants.LayerLevelPhysicsMask) != 0)
+        if ((1 << shape.gameObject.layer & Constants.LayerLevelPhysicsMask) != 0)
         {
-          shapeChanger.CreateFixtures(levelBody);
+          shape.CreateFixtures(levelBody);
         }
       }
       // The collection runs here, before simulation starts, rather than during play.
@@ -294,11 +293,11 @@ namespace Assets.Scripts.Runtime
       Blocks.Clear();
       F.DestroyBody(levelBody);
 
-      foreach (LevelPlayModel go in playModels)
+      foreach (LevelPlayModel playModel in playModels)
       {
         // Play models are destroyed at once rather than at the end of the frame, before the next
         // state is set.
-        UnityEngine.Object.DestroyImmediate(go.gameObject);
+        UnityEngine.Object.DestroyImmediate(playModel.gameObject);
       }
       playModels.Clear();
       F.Enable(false);
@@ -417,9 +416,9 @@ namespace Assets.Scripts.Runtime
         block.StartSimulation(this);
       }
 
-      foreach (LevelPlayModel model in level.PlayModels)
+      foreach (LevelPlayModel playModel in level.PlayModels)
       {
-        playModels.Add((LevelPlayModel) UnityEngine.Object.Instantiate(model, Vector3.zero, Quaternion.identity));
+        playModels.Add((LevelPlayModel) UnityEngine.Object.Instantiate(playModel, Vector3.zero, Quaternion.identity));
       }
 
       F.Enable(true);
