@@ -104,7 +104,7 @@ namespace GameTests
             string output = game.Run("tap MainPlay;level 1;tap SelectPlay;tap ButtonBridge;" + Beams(8, 5, 9, 5, 9, 5, 10, 5, 10, 5, 11, 5, 11, 5, 12, 5) +
                 "tap BuildPlay;wait 600;tap PlayStop;tap BuildPlay;wait 600;tap PlayStop");
 
-            string[] bridge = { "sprite Beam(Clone)", "sprite AnchorB(Clone)" };
+            string[] bridge = { "sprite Beam(Clone)", "sprite AnchorBridgeButton(Clone)" };
             string built = Lines(GameRun.After(output, "up 0 528 240"), bridge);
             string[] plays = Screens(output, "wait 600");
             Assert.NotEqual(built, Lines(plays[0], bridge));
