@@ -113,7 +113,7 @@ namespace Assets.Scripts.Common
         {
             // Clip length in seconds is frames / fps, e.g. 12 frames at 24 fps gives 0.5 s; real
             // time is used so the return ignores Time.timeScale.
-            float realTime = Time.realtimeSinceStartup + (float)animator.CurrentClip.frames.Length / animator.CurrentClip.fps;
+            float realTime = Time.realtimeSinceStartup + animator.CurrentClip.frames.Length / animator.CurrentClip.fps;
 
             while (realTime > Time.realtimeSinceStartup)
             {

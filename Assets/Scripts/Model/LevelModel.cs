@@ -383,7 +383,7 @@ namespace Assets.Scripts.Model {
                 var angle = Mathf.Atan2(anchorDelta.y, anchorDelta.x) * Mathf.Rad2Deg;
                 go.transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
                 go.transform.position = AnchorPosition(sa) +
-                                        go.transform.rotation * (Vector3) blockInterfaceModel.SpriteOffset;
+                                        go.transform.rotation * blockInterfaceModel.SpriteOffset;
                 sprite.scale = new Vector3(
                     Vector2.Distance(
                         new Vector2(sa.X, sa.Y),

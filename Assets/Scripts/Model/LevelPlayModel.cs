@@ -168,8 +168,7 @@ namespace Assets.Scripts.Model {
 			actor.Chasis.Initialize();
 			actor.FailListener = this;
 
-			var sprites = actor.GetComponentsInChildren<tk2dBaseSprite>();
-			foreach (var sprite in sprites)
+			foreach (var sprite in actor.GetComponentsInChildren<tk2dBaseSprite>())
 				sprite.SortingOrder += SortOffset;
 
 			if (actor.ParticleSystem && actor.ParticleSystemSortingSprite) {

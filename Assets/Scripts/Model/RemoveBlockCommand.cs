@@ -32,8 +32,7 @@ namespace Assets.Scripts.Model {
 				return false;
 
 			Block block;
-			bool result = set.TryGetValue(endPoint, out block);
-			if (!result)
+			if (!set.TryGetValue(endPoint, out block))
 				return false;
 
 			Dictionary<Point, Block> otherSet;
@@ -43,8 +42,7 @@ namespace Assets.Scripts.Model {
 			}
 
 			Block otherBlock;
-			result = otherSet.TryGetValue(startPoint, out otherBlock);
-			if (!result) {
+			if (!otherSet.TryGetValue(startPoint, out otherBlock)) {
 				Debug.LogError("Opposing adjacent block not found");
 				return false;
 			}

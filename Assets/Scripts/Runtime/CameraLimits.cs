@@ -44,8 +44,7 @@ namespace Assets.Scripts.Runtime
         {
             var b0 = camera.ViewportToWorldPoint(new Vector3(0, 0));
             var b1 = camera.ViewportToWorldPoint(new Vector3(1, 1));
-            var viewport = new Vector2(b1.x - b0.x, b1.y - b0.y);
-            return viewport;
+            return new Vector2(b1.x - b0.x, b1.y - b0.y);
         }
     }
 }

@@ -263,7 +263,7 @@ namespace Assets.Scripts.Runtime
             {
                 indicatorSprite.SetSprite (block.SpriteBuild);
             }
-            spriteOffset = (Vector3) model.MapBlocks[blockType].SpriteOffset;
+            spriteOffset = model.MapBlocks[blockType].SpriteOffset;
             // Indicators stay hidden until the first move so nothing shows before the finger has
             // moved.
             indicatorSprite.gameObject.SetActive (false);
@@ -677,20 +677,20 @@ namespace Assets.Scripts.Runtime
             // and its later moves and ups are dropped by the idle state's empty handlers.
             if (UICamera.hoveredObject == null)
             {
-                inputStates[finger].OnTouchDown ((Vector3) pos, finger);
+                inputStates[finger].OnTouchDown (pos, finger);
             }
         }
 
         private void OnTouchUp (Vector2 pos, int finger)
         {
             EnsureIdleState (finger);
-            inputStates[finger].OnTouchUp ((Vector3) pos, finger);
+            inputStates[finger].OnTouchUp (pos, finger);
         }
 
         private void OnTouchMove (Vector2 pos, int finger)
         {
             EnsureIdleState (finger);
-            inputStates[finger].OnTouchMove ((Vector3) pos, finger);
+            inputStates[finger].OnTouchMove (pos, finger);
         }
 
         /// <summary>
