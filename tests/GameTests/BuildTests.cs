@@ -10,8 +10,8 @@ using Xunit;
 namespace GameTests
 {
     /// <summary>
-    /// Issue 6: level select, building, undo, remove, autosave, game menu, skip menu and camera
-    /// (jobs 3-7, 9, 10, 12). Level 1's tutorial is skipped through the skip menu.
+    /// Level select, building, undo, remove, autosave, game menu, skip menu and camera. Level 1's
+    /// tutorial is skipped through the skip menu.
     /// </summary>
     public class BuildTests
     {
