@@ -154,7 +154,7 @@ namespace Assets.Scripts.Runtime
         {
             if (!cameraPosition.UpdateEnabled)
             {
-                // Skip updates when the cat is sleeping (helps tutorial scene with effects)
+                // Skip updates while no single target is running
                 return;
             }
 
@@ -162,7 +162,7 @@ namespace Assets.Scripts.Runtime
             // Fixed z of -10 matches the position IdleCameraState resets to, keeping the camera in
             // front of the 2D scene.
             newPosition.z = -10f;
-            newPosition.y += 10f; // To have a better vision of the cat
+            newPosition.y += 10f; // To see more of what lies above the target
             // Eases toward the target by 2 * deltaTime of the remaining gap each frame, e.g. 0.016
             // s gives about 3% per frame, so the camera trails the target rather than snapping;
             // above 0.5 s the factor clamps at 1 and it jumps.
@@ -767,7 +767,7 @@ namespace Assets.Scripts.Runtime
         {
         }
         
-        #region IInputState implementation
+        #region InputState implementation
 
         public override void OnTouchUp (Vector3 pos, int finger)
         {
